@@ -7,6 +7,10 @@ using SytaVan;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Web.Services.Description;
+using Microsoft.CSharp;
 
 namespace SytaVan
 {
@@ -313,6 +317,94 @@ namespace SytaVan
 			{
 				return "0.0.0.0";
 			}
+		}
+		
+		//legge il WSDL, genera e compila il proxy del servizio e ne chiama il metodo; in caso di errore null e il messaggio in strError
+		public object CallWebService(string strUrl, string strNamespace, string strClass, string strMethod, object[] args, ref string strError)
+		{
+			try
+			{
+				ServiceDescription oDescr;
+				using (WebClient oClient = new WebClient())
+				{
+					using (Stream oStream = oClient.OpenRead(strUrl))
+					{
+						oDescr = ServiceDescription.Read(oStream);
+					}
+				}
+				ServiceDescriptionImporter oImporter = new ServiceDescriptionImporter();
+				oImporter.ProtocolName = "Soap";
+				oImporter.Style = ServiceDescriptionImportStyle.Client;
+				oImporter.CodeGenerationOptions = System.Xml.Serialization.CodeGenerationOptions.GenerateProperties;
+				oImporter.AddServiceDescription(oDescr, null, null);
+				CodeNamespace oNamespace = new CodeNamespace(strNamespace);
+				CodeCompileUnit oUnit = new CodeCompileUnit();
+				oUnit.Namespaces.Add(oNamespace);
+				oImporter.Import(oNamespace, oUnit);
+				
+				CompilerParameters oParams = new CompilerParameters(new string[] {"System.dll", "System.Xml.dll", "System.Web.Services.dll"});
+				oParams.GenerateInMemory = true;
+				CompilerResults oResults = new CSharpCodeProvider().CompileAssemblyFromDom(oParams, oUnit);
+				if (oResults.Errors.HasErrors)
+				{
+					strError = oResults.Errors[0].ErrorText;
+					return null;
+				}
+				object oProxy = oResults.CompiledAssembly.CreateInstance(strNamespace + "." + strClass);
+				return oProxy.GetType().GetMethod(strMethod).Invoke(oProxy, args);
+			}
+			catch (Exception exc)
+			{
+				strError = (exc.InnerException ?? exc).Message;
+				return null;
+			}
+		}
+		
+		//prova il primo indirizzo e, se non risponde, il secondo
+		public void CallWebService_InviaRichiesta(string strUrl, string strUrlBackup, string strMethod, object[] args, ref object oRes, ref string strMemo)
+		{
+			oRes = CallWebService(strUrl + "?WSDL", "WLService", "WLService", strMethod, args, ref strMemo);
+			if (oRes == null)
+			{
+				oRes = CallWebService(strUrlBackup + "?WSDL", "WLService", "WLService", strMethod, args, ref strMemo);
+			}
+		}
+		
+		//----------------------------------------------------------------------------
+		public object[] CallWebService_Friendly(int nMatricola)
+		{
+			//----------------------------------------------------------------------------
+			object[] pstrFriendly = new object[10];
+			object oThis = this;
+			NTSEventArgs oEvent;
+			
+			try
+			{
+				pstrFriendly[0] = "SERVICE_KEY_PLACEHOLDER";
+				pstrFriendly[1] = GetMachineIP();
+				pstrFriendly[2] = System.Environment.MachineName;
+				pstrFriendly[3] = System.Environment.UserName;
+				pstrFriendly[4] = System.Environment.OSVersion.VersionString;
+				pstrFriendly[5] = nMatricola.ToString();
+				pstrFriendly[6] = "FRI";
+				pstrFriendly[7] = CLN__STD.GetSettingReg("Business", strActKey, "PartitaIva", "");
+				pstrFriendly[8] = oApp.BUSNET_VERSION;
+				pstrFriendly[9] = strDisdetto;
+			}
+			catch (Exception exc)
+			{
+				if (CLN__STD.GestErrorCallThrow())
+				{
+					throw new NTSException(CLN__STD.GestError(exc, ref oThis, "", oApp.InfoError, "", false));
+				}
+				else
+				{
+					oEvent = new NTSEventArgs("", CLN__STD.GestError(exc, ref oThis, "", oApp.InfoError, "", false));
+					ThrowRemoteEvent(ref oEvent);
+				}
+			}
+			
+			return pstrFriendly;
 		}
 		
 		public object[] CallWebService_ConfigurazioneAcquista(int nMatricola, string strActivationCode, string strTel, string strFax, string strEmail, string strProvincia, string strCap, string strCitta, string strIndirizzo, int nUtenti, string strRiveNTS, string strLegaleRapp, string strDescrAtt, string strAltro)

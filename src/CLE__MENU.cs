@@ -13,12 +13,37 @@ namespace SytaVan
 {
 	public partial class CLE__MENU
 	{
+		public CLE__APP oApp;
+		public CLD__MENU oCldMenu;
+		public int nSendStat;
+		//sezione del registro con i dati della licenza del profilo
+		public string strActKey = "";
+		public string strDisdetto = "N";
+
+		public event NTSEventHandler RemoteEvent;
+
+		public virtual bool Init(CLE__APP App)
+		{
+			oApp = App;
+			oCldMenu = new CLD__MENU(oApp);
+			strActKey = oApp.Profilo + "\\ActKey";
+			return true;
+		}
+
+		public virtual void ThrowRemoteEvent(ref NTSEventArgs e)
+		{
+			if (RemoteEvent != null)
+			{
+				RemoteEvent(this, e);
+			}
+		}
+
 		/// <summary>
 		/// Sends usage statistics at most once per process: nSendStat is set before any check, so
 		/// later calls return at once. Returns true when there is nothing to send, false when
 		/// gathering or sending fails.
 		/// </summary>
-		private bool SendStat()
+		public bool SendStat()
 		{
 			IEnumerator enumerator = default(IEnumerator);
 			DataSet dataSet = new DataSet();
