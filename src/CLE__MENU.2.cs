@@ -370,40 +370,13 @@ namespace SytaVan
 			}
 		}
 		
-		//----------------------------------------------------------------------------
+		//parametri comuni (come per la revoca della disdetta), versione e disdetta
 		public object[] CallWebService_Friendly(int nMatricola)
 		{
-			//----------------------------------------------------------------------------
 			object[] pstrFriendly = new object[10];
-			object oThis = this;
-			NTSEventArgs oEvent;
-			
-			try
-			{
-				pstrFriendly[0] = "SERVICE_KEY_PLACEHOLDER";
-				pstrFriendly[1] = GetMachineIP();
-				pstrFriendly[2] = System.Environment.MachineName;
-				pstrFriendly[3] = System.Environment.UserName;
-				pstrFriendly[4] = System.Environment.OSVersion.VersionString;
-				pstrFriendly[5] = nMatricola.ToString();
-				pstrFriendly[6] = "FRI";
-				pstrFriendly[7] = CLN__STD.GetSettingReg("Business", strActKey, "PartitaIva", "");
-				pstrFriendly[8] = oApp.BUSNET_VERSION;
-				pstrFriendly[9] = strDisdetto;
-			}
-			catch (Exception exc)
-			{
-				if (CLN__STD.GestErrorCallThrow())
-				{
-					throw new NTSException(CLN__STD.GestError(exc, ref oThis, "", oApp.InfoError, "", false));
-				}
-				else
-				{
-					oEvent = new NTSEventArgs("", CLN__STD.GestError(exc, ref oThis, "", oApp.InfoError, "", false));
-					ThrowRemoteEvent(ref oEvent);
-				}
-			}
-			
+			CallWebService_RevocaDisdetta(nMatricola).CopyTo(pstrFriendly, 0);
+			pstrFriendly[8] = oApp.BUSNET_VERSION;
+			pstrFriendly[9] = strDisdetto;
 			return pstrFriendly;
 		}
 		
