@@ -22,12 +22,11 @@ namespace SytaVan
 
 		public event NTSEventHandler RemoteEvent;
 
-		public virtual bool Init(CLE__APP App)
+		public virtual void Init(CLE__APP App)
 		{
 			oApp = App;
 			oCldMenu = new CLD__MENU(oApp);
 			strActKey = oApp.Profilo + "\\ActKey";
-			return true;
 		}
 
 		public virtual void ThrowRemoteEvent(ref NTSEventArgs e)
