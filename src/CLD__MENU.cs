@@ -68,9 +68,12 @@ namespace SytaVan
 			CLE__APP.DbData oDb = bArcproc ? oApp.DbAp : oApp.Db;
 			try
 			{
-				dtb = OpenQuery(oDb, oDb.Nome, "SELECT SERVERPROPERTY('EditionID') AS editionid, SERVERPROPERTY('ProductVersion') AS version");
 				using (DbConnection dbConn = OpenConn(oDb, oDb.Nome))
 				{
+					using (DbDataReader dbReader = NewCommand(dbConn, "SELECT SERVERPROPERTY('EditionID') AS editionid, SERVERPROPERTY('ProductVersion') AS version", null).ExecuteReader())
+					{
+						dtb.Load(dbReader);
+					}
 					DbCommand dbCmd = NewCommand(dbConn, "sp_spaceused", null);
 					dbCmd.CommandType = CommandType.StoredProcedure;
 					using (DbDataReader dbReader = dbCmd.ExecuteReader())
