@@ -42,9 +42,10 @@ namespace SytaVan
 			return 1;
 		}
 
+		//nGGScad 0: la password non scade
 		public virtual bool SaveOperatorePwd(string strOp, string strPwd, int nGGScad)
 		{
-			return Execute(oApp.DbAp, "UPDATE OPERAT SET op_pwd = @pwd, op_dtscadpwd = @scad, op_nuovo = 'N' WHERE op_nome = @op", strPwd, DateTime.Today.AddDays(nGGScad), strOp) > 0;
+			return Execute(oApp.DbAp, "UPDATE OPERAT SET op_pwd = @pwd, op_dtscadpwd = @scad, op_nuovo = 'N' WHERE op_nome = @op", strPwd, nGGScad == 0 ? DateTime.MaxValue.Date : DateTime.Today.AddDays(nGGScad), strOp) > 0;
 		}
 
 		//true se l'operatore non ha ancora una password propria

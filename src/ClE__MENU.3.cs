@@ -420,9 +420,10 @@ namespace SytaVan
 					return false;
 				}
 
-				// iGGScadPwd (default 180) goes with the save. The result of SaveOperatorePwd is
+				// iGGScadPwd (default 180) goes with the save only when password expiry is managed;
+				// otherwise 0 saves the password with no expiry. The result of SaveOperatorePwd is
 				// returned as it is.
-				return oCldMenu.SaveOperatorePwd(strOp, strNewPwd, iGGScadPwd);
+				return oCldMenu.SaveOperatorePwd(strOp, strNewPwd, gestScadPwd ? iGGScadPwd : 0);
 
 			}
 			catch (Exception exc)

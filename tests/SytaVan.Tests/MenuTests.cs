@@ -118,9 +118,17 @@ namespace SytaVan.Tests
 				Assert.True(oMenu.CheckSaveNewPwd("MARIO", "Mario2026", "Nuova2027", ref strError));
 				Assert.Equal(1, oMenu.CheckOperatore("MARIO", "Nuova2027"));
 				Assert.Equal(0, oMenu.CheckOperatore("MARIO", "Mario2026"));
+				DataTable dttOp = null;
+				oMenu.oCldMenu.RitornaDatiNuovoOperatore("MARIO", ref dttOp);
+				Assert.Equal(DateTime.MaxValue.Date, CLN__STD.NTSCDate(dttOp.Rows[0]["op_dtscadpwd"]));
+				SetOpzione(oMenu, "GestScadPwd", "1");
+				Assert.True(oMenu.CheckSaveNewPwd("MARIO", "Nuova2027", "Terza2027", ref strError));
+				oMenu.oCldMenu.RitornaDatiNuovoOperatore("MARIO", ref dttOp);
+				Assert.Equal(DateTime.Today.AddDays(180), CLN__STD.NTSCDate(dttOp.Rows[0]["op_dtscadpwd"]));
 			}
 			finally
 			{
+				SetOpzione(oMenu, "GestScadPwd", "0");
 				SetOpzione(oMenu, "PwdComplessa", "0");
 				oMenu.oCldMenu.SaveOperatorePwd("MARIO", "Mario2026", 180);
 			}
