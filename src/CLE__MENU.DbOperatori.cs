@@ -7,7 +7,7 @@ namespace SytaVan
 {
 	public partial class CLE__MENU
 	{
-			#region '*--Descrizione proprietà, metodi ed eventi -->
+		#region '*--Descrizione proprietà, metodi ed eventi -->
 
 		#region 'CatReport
 
@@ -45,7 +45,7 @@ namespace SytaVan
 		/// <summary>
 		/// Returns a warning text when the SQL Server database used space goes over the set
 		/// percentage, otherwise "". dUsedSpace is set to bytes, or left at 0 when the check is
-		/// skipped before 130.
+		/// skipped before the size is read.
 		/// </summary>
 		public string CheckDbFreeSpace(bool bArcproc, ref decimal dUsedSpace)
 		{
@@ -67,12 +67,11 @@ namespace SytaVan
 					return functionReturnValue;
 				}
 				
-				var _with1 = oCldMenu;
 				// bArcproc picks which connection is checked, DbAp or Db. Only the SQLServer type
 				// is checked.
 				if (bArcproc)
 				{
-					if (!Strings.Equals(oApp.DbAp.Tipo, "SQLServer"))
+					if (oApp.DbAp.Tipo != "SQLServer")
 					{
 						functionReturnValue = "";
 						return functionReturnValue;
@@ -80,7 +79,7 @@ namespace SytaVan
 				}
 				else
 				{
-					if (!Strings.Equals(oApp.Db.Tipo, "SQLServer"))
+					if (oApp.Db.Tipo != "SQLServer")
 					{
 						functionReturnValue = "";
 						return functionReturnValue;
@@ -88,7 +87,7 @@ namespace SytaVan
 				}
 				// A setting of 0 (or text that Val reads as 0) turns the check off; the default is
 				// 90.
-				iMinPerc = CLN__STD.NTSCInt(Conversion.Val(_with1.GetSettingBus("OPZIONI", ".", ".", "DBCheckFreeSpace", "90", " ", "90")));
+				iMinPerc = CLN__STD.NTSCInt(Conversion.Val(oCldMenu.GetSettingBus("OPZIONI", ".", ".", "DBCheckFreeSpace", "90", " ", "90")));
 				if (iMinPerc == 0)
 				{
 					functionReturnValue = "";
@@ -109,25 +108,23 @@ namespace SytaVan
 				}
 				
 				strMat = CLN__STD.NTSCStr(dtb.Rows[0]["editionid"]);
-				// dTotalSpace stays 0 for any other editionid, which makes the check at 132 return
+				// dTotalSpace stays 0 for any other editionid, which makes the check below return
 				// "". Only these two values get a size limit.
-				if (Strings.Equals(strMat, "-1592396055") || Strings.Equals(strMat, "-133711905"))
+				if (strMat == "-1592396055" || strMat == "-133711905")
 				{
 					string[] arrSqlServerVers = CLN__STD.NTSCStr(dtb.Rows[0]["version"]).Split(".".ToCharArray());
 					string strVers = arrSqlServerVers[0];
 					// The major version is the first dot-separated part of "version". 4294967296
 					// bytes is 4 × 1024³.
-					if (Strings.Equals(strVers, "9"))
+					if (strVers == "9")
 					{
 						dTotalSpace = 4294967296m;
 					}
-					else if (Strings.Equals(strVers, "10"))
+					else if (strVers == "10")
 					{
-						var arrTmpStrVers = CLN__STD.NTSCStr(dtb.Rows[0]["version"]).Split(".".ToCharArray());
-						
 						// For major version 10 the minor part decides. Minor 0 keeps the 4 × 1024³
 						// limit, and any other minor uses 10737418240 bytes (10 × 1024³).
-						if (CLN__STD.NTSCInt(arrTmpStrVers[1]) == 0)
+						if (CLN__STD.NTSCInt(arrSqlServerVers[1]) == 0)
 						{
 							dTotalSpace = 4294967296m;
 						}
@@ -148,7 +145,7 @@ namespace SytaVan
 				// the value times 1024 gives bytes, so "2048 KB" + "1024 KB" gives 3,145,728.
 				dUsedSpace = CLN__STD.NTSCDec(CLN__STD.NTSCStr(dst.Tables["DBSIZE"].Rows[0]["data"]).Replace("KB", "").Trim()) * 1024 + CLN__STD.NTSCDec(CLN__STD.NTSCStr(dst.Tables["DBSIZE"].Rows[0]["index_size"]).Replace("KB", "").Trim()) * 1024;
 				
-				// This guard also stops the division at 138 from dividing by zero.
+				// This guard also stops the division below from dividing by zero.
 				if (dTotalSpace == 0)
 				{
 					functionReturnValue = "";
@@ -160,7 +157,7 @@ namespace SytaVan
 				// which is under the default 90 and returns "".
 				if (CLN__STD.NTSCInt((dUsedSpace * 100) / dTotalSpace) > iMinPerc)
 				{
-					strMat = "Si è superato il limite del " + Convert.ToString(iMinPerc) + "% di spazio disponibile nel database '" + Interaction.IIf(bArcproc, oApp.DbAp.Nome, oApp.Db.Nome).ToString() + "'";
+					strMat = "Si è superato il limite del " + Convert.ToString(iMinPerc) + "% di spazio disponibile nel database '" + (bArcproc ? oApp.DbAp.Nome : oApp.Db.Nome) + "'";
 				}
 				else
 				{
@@ -236,7 +233,7 @@ namespace SytaVan
 
 		#endregion
 
-		#region 'NuovoOperatore
+		#region 'CheckOperatore
 
 		//*-Data creazione      :
 		//Utilizzo              : Confronta la password corrente dell'operatore con quella scritta nell'apposita casella.
@@ -279,18 +276,18 @@ namespace SytaVan
 
 			try
 			{
-				string iTmpCheckClient = "";
+				string strTmpCheckClient = "";
 				int iTmpCheck = 0;
-				string iTmpDB = oApp.Db.NomeUt;
-				string iTmpDBPwd = oApp.Db.PwdUt;
+				string strTmpDB = oApp.Db.NomeUt;
+				string strTmpDBPwd = oApp.Db.PwdUt;
 				int iCodGruppo = oApp.User.CodGruppo;
 
 				// The data layer may change the db user, its password and the group. They are
 				// written back to oApp so that later connections use them.
-				int iRet = oCldMenu.CheckOperatore(strOp, strPwd, ref strError, ref iTmpCheckClient, ref iTmpCheck, ref iTmpDB, ref iTmpDBPwd, ref iCodGruppo, ref strOpNomeOut);
+				int iRet = oCldMenu.CheckOperatore(strOp, strPwd, ref strError, ref strTmpCheckClient, ref iTmpCheck, ref strTmpDB, ref strTmpDBPwd, ref iCodGruppo, ref strOpNomeOut);
 				oApp.User.CodGruppo = iCodGruppo;
-				oApp.Db.PwdUt = iTmpDBPwd;
-				oApp.Db.NomeUt = iTmpDB;
+				oApp.Db.PwdUt = strTmpDBPwd;
+				oApp.Db.NomeUt = strTmpDB;
 				return iRet;
 			}
 			catch (Exception exc)
@@ -304,7 +301,7 @@ namespace SytaVan
 		
 
 
-			#endregion
+		#endregion
 
 		#region '*CheckSaveNewPwd
 
@@ -334,7 +331,7 @@ namespace SytaVan
 
 				// The rules run in a fixed order and stop at the first failure. That failure's
 				// message goes in strError.
-				if (Interaction.IIf(Operators.CompareString(strNewPwd, "", false) == 0, 1, 0).ToString() == "1")
+				if (Operators.CompareString(strNewPwd, "", false) == 0)
 				{
 					strError = oApp.Tr(ref oThis, 127792277334062500, "Indicare la nuova Password.");
 					return false;
