@@ -1,12 +1,7 @@
 using System;
-using System.Windows.Forms;
 using System.Net;
-using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
-using SytaVan;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Web.Services.Description;
@@ -291,25 +286,23 @@ namespace SytaVan
 			//parametri generali
 			//IP
 			System.Net.IPAddress[] arrIP;
-			bool bipFound = false;
+			bool bIpFound = false;
 			System.Net.IPAddress ip = null;
 			System.Net.IPHostEntry host;
 			host = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
 			arrIP = host.AddressList;
-			ip = null;
-			bipFound = false;
-			for (int i = arrIP.Length - 1; i >= 0; i += -1)
+			for (int i = arrIP.Length - 1; i >= 0; i--)
 			{
 				if ((!arrIP[i].ToString().Contains(":")))
 				{
-					bipFound = true;
+					bIpFound = true;
 					ip = arrIP[i];
 					break;
 				}
 				
 			}
 			
-			if (bipFound)
+			if (bIpFound)
 			{
 				return ip.ToString();
 			}
@@ -560,7 +553,7 @@ namespace SytaVan
 				pstrLiveUpdateGet[3] = System.Environment.UserName;
 				pstrLiveUpdateGet[4] = System.Environment.OSVersion.VersionString;
 				pstrLiveUpdateGet[5] = nMatricola.ToString();
-				pstrLiveUpdateGet[6] = RuntimeHelpers.GetObjectValue(Interaction.IIf(CLN__STD.FRIENDLY, "FRI", "BUS"));
+				pstrLiveUpdateGet[6] = CLN__STD.FRIENDLY ? "FRI" : "BUS";
 				pstrLiveUpdateGet[7] = CLN__STD.GetSettingReg("Business", strActKey, "PartitaIva", "");
 				pstrLiveUpdateGet[8] = nFramework;
 				pstrLiveUpdateGet[9] = strDateLiveUpdate;

@@ -1,11 +1,9 @@
-using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic.Devices;
 using System;
 using System.Collections;
 using System.Data;
 using System.IO;
-using System.Windows.Forms;
 
 namespace SytaVan
 {
